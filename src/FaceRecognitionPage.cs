@@ -42,6 +42,7 @@ public class FaceRecognitionPage : Form
         }
         catch (Exception ex)
         {
+            Logger.LogError(ex);
             MessageBox.Show("An error occurred: " + ex.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }

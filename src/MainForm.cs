@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using OpenCvSharp;
 using OpenCvSharp.Extensions;
+using Point = System.Drawing.Point;
 
 namespace FaceRecognitionProject;
 
@@ -54,6 +55,7 @@ public class MainForm : Form
         }
         catch (Exception ex)
         {
+            Logger.LogError(ex);
             MessageBox.Show($"An error occurred: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
     }
