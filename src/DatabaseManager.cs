@@ -78,9 +78,10 @@ public class DatabaseManager
             Cv2.Resize(faceImage, faceImage, new OpenCvSharp.Size(100, 100));
             _faceImages.Add(faceImage);
             _faceLabels.Add(label);
-            // The name is the file name up to the first underscore, so "Ann_x.jpg" and "Ann_y.jpg"
-            // both map to "Ann" under different labels.
-            _labelNames[label] = Path.GetFileNameWithoutExtension(file).Split('_')[0];
+            // The name is the file name up to the last underscore, where AddFace appends the GUID,
+            // so "Ann_x.jpg" and "Ann_y.jpg" both map to "Ann" under different labels.
+            string fileName = Path.GetFileNameWithoutExtension(file);
+            _labelNames[label] = fileName.Contains("_") ? fileName.Substring(0, fileName.LastIndexOf('_')) : fileName;
             label++;
             Console.WriteLine("Loaded face: " + _labelNames[label - 1]);
         }
