@@ -15,7 +15,7 @@ public class DatabaseManager
     /// <summary>
     /// The threshold is double.MaxValue, so Predict always returns the nearest label and never -1.
     /// </summary>
-    private OpenCvSharp.Face.LBPHFaceRecognizer _recognizer;
+    private LBPHFaceRecognizer _recognizer;
 
     public DatabaseManager(string databasePath)
     {
@@ -29,7 +29,7 @@ public class DatabaseManager
         _faceImages = new List<Mat>();
         _faceLabels = new List<int>();
         _labelNames = new Dictionary<int, string>();
-        _recognizer = OpenCvSharp.Face.LBPHFaceRecognizer.Create(
+        _recognizer = LBPHFaceRecognizer.Create(
             radius: 1,      
             neighbors: 8,   
             gridX: 8,       
@@ -49,7 +49,7 @@ public class DatabaseManager
         }
 
         // Ensure the face image is the correct size for the model
-        Cv2.Resize(faceImage, faceImage, new OpenCvSharp.Size(100, 100));
+        Cv2.Resize(faceImage, faceImage, new Size(100, 100));
 
         _recognizer.Predict(faceImage, out int label, out double confidence);
 
@@ -75,7 +75,7 @@ public class DatabaseManager
         foreach (string file in Directory.GetFiles(_databasePath, "*.jpg"))
         {
             Mat faceImage = Cv2.ImRead(file, ImreadModes.Grayscale);
-            Cv2.Resize(faceImage, faceImage, new OpenCvSharp.Size(100, 100));
+            Cv2.Resize(faceImage, faceImage, new Size(100, 100));
             _faceImages.Add(faceImage);
             _faceLabels.Add(label);
             // The name is the file name up to the last underscore, where AddFace appends the GUID,
@@ -100,7 +100,7 @@ public class DatabaseManager
     public void AddFace(string name, Mat faceImage)
     {
         // Ensure the face image is the correct size for the model
-        Cv2.Resize(faceImage, faceImage, new OpenCvSharp.Size(100, 100));
+        Cv2.Resize(faceImage, faceImage, new Size(100, 100));
 
         string filename = $"{name}_{Guid.NewGuid()}.jpg";
         string filepath = Path.Combine(_databasePath, filename);
